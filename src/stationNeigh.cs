@@ -51,10 +51,15 @@ namespace GBus
 
         private void menuItem3_Click(object sender, EventArgs e)
         {
-            // FocusedItem is null when nothing is selected. Unlike menuItem2_Click, this handler
-            // has no catch.
-            stationDetail sn = new stationDetail(listView1.FocusedItem.SubItems[3].Text);
-            sn.ShowDialog();
+            try
+            {
+                stationDetail sn = new stationDetail(listView1.FocusedItem.SubItems[3].Text);
+                sn.ShowDialog();
+            }
+            catch
+            {
+                MessageBox.Show("선택하세요");
+            }
         }
 
         private void menuItem4_Click(object sender, EventArgs e)
@@ -63,7 +68,16 @@ namespace GBus
             // list exactly.
             using (WebClipper dsp = new WebClipper())
             {
-                Bitmap bit1 = dsp.getMap(listView1.FocusedItem.SubItems[3].Text, listView1.Width, listView1.Height);
+                Bitmap bit1;
+                try
+                {
+                    bit1 = dsp.getMap(listView1.FocusedItem.SubItems[3].Text, listView1.Width, listView1.Height);
+                }
+                catch
+                {
+                    MessageBox.Show("선택하세요");
+                    return;
+                }
                 if (bit1 == null)
                 {
                     MessageBox.Show("지도 다운로드에 실패했습니다");
@@ -155,10 +169,9 @@ namespace GBus
 
             double fromlat, fromlon, tolat, tolon;
 
-            // The box runs from about 0.005° below the fix to 0.01° above it, so it is not
-            // centred. Rounding to two decimals can move the lower edge by up to 0.005°.
-            fromlat = System.Math.Round(lat-0.005,2);
-            fromlon = System.Math.Round(lon - 0.005,2);
+            // The box runs 0.01° either side of the fix.
+            fromlat = lat - 0.01;
+            fromlon = lon - 0.01;
 
             tolat = lat +0.01;
             tolon = lon+0.01;

@@ -139,7 +139,7 @@ namespace GBus
         public Bitmap getMap(String lid, int Width, int Height)
         {
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-            path = path + "\\bus.db";
+            path = path + "\\BUS.db";
 
             // Apostrophes are doubled so the value stays inside the SQL literal. A null lid
             // becomes an empty string.
