@@ -1,7 +1,6 @@
 #region Using directives
 
 using System;
-using System.ComponentModel;
 using System.Data.SQLite;
 using System.Windows.Forms;
 
@@ -12,7 +11,6 @@ namespace GBus
     public class stationDetail : Form
     {
         private string lid;
-        private IContainer components;
         private MainMenu mainMenu1;
         private MenuItem menuItem1;
         private TextBox textBox1;
@@ -59,23 +57,6 @@ namespace GBus
         private void menuItem1_Click(object sender, EventArgs e)
         {
             Close();
-        }
-
-        #endregion
-
-        #region Clean up
-
-        ///<summary>
-        /// Clean up any resources being used.
-        /// </summary>
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-
-            base.Dispose(disposing);
         }
 
         #endregion
