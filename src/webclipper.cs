@@ -46,6 +46,8 @@ namespace GBus
                 WebResponse httpWebResponse = httpWebRequest.GetResponse();
                 StreamReader sr = new StreamReader(httpWebResponse.GetResponseStream(), System.Text.Encoding.Default);
                 String resStr = sr.ReadToEnd();
+                sr.Close();
+                httpWebResponse.Close();
 
                 // 줄 바꿈을 제거
                 resStr = Regex.Replace(resStr, @"\n|\t|\r", "");
@@ -198,8 +200,12 @@ namespace GBus
 
                 if (s != null)
                 {
-                    
-                    return new Bitmap(s);
+                    // 응답을 닫은 뒤에도 쓸 수 있게 그림을 복사해서 돌려준다
+                    using (hws)
+                    using (Bitmap b = new Bitmap(s))
+                    {
+                        return new Bitmap(b);
+                    }
                 }
                 else
                 {

@@ -64,6 +64,25 @@ namespace GBus.Tests
             return shown;
         }
 
+        // 클릭 중에 뜬 메시지 상자를 닫고, 떴었는지 돌려준다
+        static bool messageShown(MenuItem item)
+        {
+            bool shown = false;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                {
+                    shown = true;
+                    box.Close();
+                }
+            };
+            timer.Start();
+            item.PerformClick();
+            timer.Dispose();
+            return shown;
+        }
+
         [Fact]
         public void NearbyStopsAreListedNearestFirstInMetres()
         {
@@ -114,15 +133,23 @@ namespace GBus.Tests
         {
             using (stationNeigh form = open(position))
             {
+                // 고른 줄이 없으면 상세정보는 "선택하세요"를 띄운다
+                Assert.Null(list(form).FocusedItem);
+                Assert.True(messageShown(list(form).ContextMenu.MenuItems[0]));
+
                 string[] gyeonggi = details(form, 0);
                 Assert.Equal("수원역", gyeonggi[0]);
                 Assert.Contains("700-2번     -3분 (2정류장 전)", gyeonggi[1]);
                 Assert.Contains("7770번     -15분", gyeonggi[1]);
 
-                string[] seoul = details(form, 2);
-                Assert.Equal("시청앞", seoul[0]);
-                Assert.Contains("143[2정류장 전]\r\n   4분 후 도착", seoul[1]);
-                Assert.Contains("402[6정류장 전]\r\n   11분 후 도착", seoul[1]);
+                // 응답을 닫지 않으면 세 번째 요청이 연결 수 제한에 막힌다
+                for (int i = 0; i < 3; i++)
+                {
+                    string[] seoul = details(form, 2);
+                    Assert.Equal("시청앞", seoul[0]);
+                    Assert.Contains("143[2정류장 전]\r\n   4분 후 도착", seoul[1]);
+                    Assert.Contains("402[6정류장 전]\r\n   11분 후 도착", seoul[1]);
+                }
                 Assert.Empty(Application.OpenForms.OfType<stationDetail>());
             }
         }
@@ -146,12 +173,16 @@ namespace GBus.Tests
                 ListView lv = list(form);
                 PictureBox map = form.Controls.OfType<PictureBox>().Single();
                 lv.FocusedItem = lv.Items[2];
-                lv.ContextMenu.MenuItems[1].PerformClick();
-                Assert.True(map.Visible);
-                Assert.Equal(lv.Size, map.Image.Size);
+                // 응답을 닫지 않으면 세 번째 지도가 연결 수 제한에 막힌다
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.False(messageShown(lv.ContextMenu.MenuItems[1]));
+                    Assert.True(map.Visible);
+                    Assert.Equal(lv.Size, map.Image.Size);
 
-                typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(map, new object[] { EventArgs.Empty });
-                Assert.False(map.Visible);
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(map, new object[] { EventArgs.Empty });
+                    Assert.False(map.Visible);
+                }
             }
         }
 
