@@ -84,6 +84,8 @@ namespace GBus
                     return;
                 }
 
+                if (pictureBox1.Image != null)
+                    pictureBox1.Image.Dispose();
                 pictureBox1.Image = bit1;
                 pictureBox1.Visible = true;
 
