@@ -53,8 +53,8 @@ namespace GBus
         {
             try
             {
-                stationDetail sn = new stationDetail(listView1.FocusedItem.SubItems[3].Text);
-                sn.ShowDialog();
+                stationDetail sd = new stationDetail(listView1.FocusedItem.SubItems[3].Text);
+                sd.ShowDialog();
             }
             catch
             {
@@ -66,12 +66,12 @@ namespace GBus
         {
             // The map is requested at the list's size so the full-screen picture box covers the
             // list exactly.
-            using (WebClipper dsp = new WebClipper())
+            using (WebClipper wc = new WebClipper())
             {
                 Bitmap bit1;
                 try
                 {
-                    bit1 = dsp.getMap(listView1.FocusedItem.SubItems[3].Text, listView1.Width, listView1.Height);
+                    bit1 = wc.getMap(listView1.FocusedItem.SubItems[3].Text, listView1.Width, listView1.Height);
                 }
                 catch
                 {
@@ -98,8 +98,8 @@ namespace GBus
         {
             try
             {
-                stationDetail sn = new stationDetail(listView1.FocusedItem.SubItems[3].Text);
-                sn.Show();
+                stationDetail sd = new stationDetail(listView1.FocusedItem.SubItems[3].Text);
+                sd.Show();
             }
             catch
             {
@@ -178,7 +178,7 @@ namespace GBus
             tolat = lat +0.01;
             tolon = lon+0.01;
 
-            double dislat, dislon, dis1a,dis2;
+            double dislat, dislon, dis1,dis2;
 
             // Bounds are formatted with the invariant culture so the SQL always uses '.' as the
             // decimal separator.
@@ -209,14 +209,14 @@ namespace GBus
 
                     // 69.1 is statute miles per degree of latitude; the difference in degrees
                     // becomes miles north-south.
-                    dis1a = (dislat - lat ) * 69.1 ;
+                    dis1 = (dislat - lat ) * 69.1 ;
   
                     // East-west miles shrink with cos(latitude); lat / 57.3 turns degrees into
                     // radians. At 37° the factor is about 0.80, so 0.01° of longitude is about
                     // 0.55 miles.
                     dis2 = (dislon - lon ) * 69.1 * System.Math.Cos(lat / 57.3);
                 
-                    dis = System.Math.Sqrt(System.Math.Pow(dis1a,2)+System.Math.Pow(dis2,2));
+                    dis = System.Math.Sqrt(System.Math.Pow(dis1,2)+System.Math.Pow(dis2,2));
 
                     // Miles to whole metres: 0.1 mile * 1609.344 rounds to 161. Column 4 holds
                     // this text, and the insertion sort below parses it back.
